@@ -1,0 +1,10 @@
+namespace Server.Process.Amazon
+{
+    internal enum AmazonQueryStatus
+    {
+        OK,
+        Error,
+        NoMatch,
+        InvalidAccessKey
+    }
+}
