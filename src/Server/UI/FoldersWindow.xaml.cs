@@ -44,7 +44,7 @@ namespace Server.UI
             using (var dialog = new FolderBrowserDialog())
             {
                 dialog.SelectedPath = Settings.Default.LastAddedFolder;
-                if (dialog.ShowDialog() == DialogResult.OK)
+                if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
                     log.InfoFormat("Control event - Adding new path: '{0}'", dialog.SelectedPath);
                     Folders.Add(dialog.SelectedPath);
