@@ -153,6 +153,25 @@ namespace System.Data.SqlServerCe
             return this.reader.GetEnumerator();
         }
 
+        /// <summary>
+        /// Gets the columns' schema, which LINQ to SQL reads to buffer the rows. The INTEGER key columns are the
+        /// Int IDENTITY columns that SqlCeCommand rewrote, so they are given as Int32 again.
+        /// </summary>
+        /// <returns>The schema table.</returns>
+        public override DataTable GetSchemaTable()
+        {
+            DataTable schema = this.reader.GetSchemaTable();
+            foreach (DataRow column in schema.Rows)
+            {
+                if (string.Equals((string)column["DataTypeName"], "INTEGER", StringComparison.OrdinalIgnoreCase))
+                {
+                    column["DataType"] = typeof(int);
+                }
+            }
+
+            return schema;
+        }
+
         public override int GetOrdinal(string name)
         {
             return this.reader.GetOrdinal(name);

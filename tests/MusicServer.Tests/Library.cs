@@ -1,6 +1,6 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.ComponentModel;
 using System.IO;
 using System.Threading;
 using Server.Database;
@@ -71,15 +71,20 @@ namespace Server.Tests
         /// <summary>
         /// Scans the folders as MusicScanWindow does, and waits for the scan to complete.
         /// </summary>
-        public static void Import(params string[] folders)
+        /// <returns>The progress reported, as "percentage: text".</returns>
+        public static List<string> Import(params string[] folders)
         {
             var importer = new MusicImporter();
+            var progress = new List<string>();
             using (var completed = new ManualResetEvent(false))
             {
+                importer.ProgressChanged += (sender, e) => progress.Add(e.ProgressPercentage + ": " + e.UserState);
                 importer.Completed += (sender, e) => completed.Set();
                 importer.UpdateFromFoldersAsync(new ObservableCollection<string>(folders));
                 Assert.True(completed.WaitOne(TimeSpan.FromMinutes(1)), "The scan did not complete.");
             }
+
+            return progress;
         }
     }
 }
