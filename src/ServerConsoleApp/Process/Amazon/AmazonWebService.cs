@@ -112,7 +112,10 @@ namespace Server.Process.Amazon
                                         ((result.Status == AmazonQueryStatus.OK) || (result.Status == AmazonQueryStatus.NoMatch));
             }
 
-            WaitEvent.Set();
+            if (!AlbumArtTimer.Enabled)
+            {
+                WaitEvent.Set();
+            }
         }
 
         private static AmazonQueryResult SearchForAlbumArt(System.Collections.Generic.IEnumerable<string> artists, string albumName)
