@@ -1,6 +1,6 @@
+using System;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Web;
@@ -76,7 +76,7 @@ namespace Server.Service
         /// </summary>
         /// <param name="albumId">The album id.</param>
         /// <param name="basePath">The base address of the tracks.</param>
-        /// <returns>The playlist as UTF-8.</returns>
+        /// <returns>The playlist as UTF-8; null, with 404 Not Found, when the album is unknown.</returns>
         public Stream GetAlbumPlaylist(int albumId, string basePath)
         {
             AddAuditMessage(Resources.Session_GetAlbumPlaylist.CurrentFormat(albumId));
@@ -86,7 +86,8 @@ namespace Server.Service
                 var album = db.Albums.SingleOrDefault(a => a.Id == albumId);
                 if (album == null)
                 {
-                    throw new WebFaultException(HttpStatusCode.NotFound);
+                    WebOperationContext.Current.OutgoingResponse.SetStatusAsNotFound();
+                    return null;
                 }
 
                 WebOperationContext.Current.OutgoingResponse.ContentType = MusicFileHelper.ContentTypeForFile(".wax");
@@ -98,7 +99,7 @@ namespace Server.Service
         /// Gets the media file of a track.
         /// </summary>
         /// <param name="trackId">The track id.</param>
-        /// <returns>The media file.</returns>
+        /// <returns>The media file; null, with 404 Not Found, when the track is unknown.</returns>
         public Stream GetTrack(int trackId)
         {
             AddAuditMessage(Resources.Session_GetTrack.CurrentFormat(trackId));
@@ -108,7 +109,8 @@ namespace Server.Service
                 var track = db.Tracks.SingleOrDefault(t => t.Id == trackId);
                 if (track == null)
                 {
-                    throw new WebFaultException(HttpStatusCode.NotFound);
+                    WebOperationContext.Current.OutgoingResponse.SetStatusAsNotFound();
+                    return null;
                 }
 
                 WebOperationContext.Current.OutgoingResponse.ContentType = MusicFileHelper.ContentTypeForFile(track.FileName);
@@ -124,7 +126,7 @@ namespace Server.Service
         private static Stream GetProgramFile(string fileName)
         {
             WebOperationContext.Current.OutgoingResponse.ContentType = MusicFileHelper.ContentTypeForFile(fileName);
-            return File.OpenRead(Path.Combine(Path.GetDirectoryName(typeof(Session).Assembly.Location), fileName));
+            return File.OpenRead(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, fileName));
         }
 
         /// <summary>
