@@ -63,6 +63,7 @@ namespace Server.Service
             serviceHost.AddServiceEndpoint(typeof(IJukeBoxServer), basicHttpBinding, "SilverJukeBoxServer");
             serviceHost.AddServiceEndpoint(typeof(IFileServer), webHttpBinding, "")
                 .Behaviors.Add(new WebHttpBehavior());
+            EnableMetadata(serviceHost);
 
             try
             {
