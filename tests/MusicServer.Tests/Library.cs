@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using Server.Database;
 using Server.Process;
@@ -26,6 +28,18 @@ namespace Server.Tests
             {
                 db.CreateDatabase();
             }
+        }
+
+        /// <summary>
+        /// Gets a loopback port that nothing listens on.
+        /// </summary>
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         public static string NewFolder()

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
 using System.Net.Mail;
-using System.Net.Sockets;
 using log4net;
 using log4net.Core;
 using log4net.Layout;
@@ -35,10 +33,6 @@ namespace Server.Tests
         [Fact]
         public void CrashReportThatCannotBeSentGoesToTheErrorHandler()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int closedPort = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
             var errors = new ErrorRecorder();
             var appender = new SmtpClientSmtpAppender
             {
@@ -46,7 +40,7 @@ namespace Server.Tests
                 From = "dummy@nomail.com",
                 Subject = "Crash",
                 SmtpHost = "127.0.0.1",
-                Port = closedPort,
+                Port = Library.FreePort(),
                 BufferSize = 1024,
                 Lossy = true,
                 Evaluator = new LevelEvaluator(Level.Fatal),

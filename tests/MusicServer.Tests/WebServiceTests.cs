@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.ServiceModel;
 using System.Threading;
 using System.Threading.Tasks;
@@ -132,11 +131,7 @@ namespace Server.Tests
 
         private static Host StartHost()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            var host = new Host { ServerPort = port, IsHttpsEnabled = false, IsRequiringAuthentication = false };
+            var host = new Host { ServerPort = Library.FreePort(), IsHttpsEnabled = false, IsRequiringAuthentication = false };
             Start(host);
             return host;
         }
