@@ -46,10 +46,10 @@ namespace Server.Service
                     a.Id,
                     a.Name,
                     a.Art == null ? null : a.Art.ToArray(),
-                    a.AlbumArtists.Select(aa => new ArtistDto(aa.Artist.Id, aa.Artist.Name)).ToList()));
+                    a.AlbumArtists.Select(aa => new ArtistDto(aa.Artist.Id, aa.Artist.Name)).ToList())).ToList();
 
                 log.DebugFormat("GetAlbums - Search text: '{0}'; Skip: '{1}'; Count: '{2}'", searchText, skipCount, resultCount);
-                return new SearchResultDto(skipCount, albums.Count(), result.ToList());
+                return new SearchResultDto(skipCount, albums.Count(), result);
             }
         }
 
