@@ -73,7 +73,7 @@ namespace Server.Process
         private static void DomainException(object sender, UnhandledExceptionEventArgs e)
         {
             log.ErrorFormat("Unhandled appdomain exception: {0}", e.ExceptionObject);
-            DisplayErrorMessage();
+            Application.Current.Dispatcher.Invoke(DisplayErrorMessage);
         }
     }
 }
