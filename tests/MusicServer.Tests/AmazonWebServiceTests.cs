@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using Server.Database;
 using Server.Process;
 using Server.Process.Amazon;
@@ -97,6 +98,33 @@ namespace Server.Tests
                 {
                     AuditLog.NewAuditMessage -= slowSearch;
                 }
+            }
+        }
+
+        [Fact]
+        public void StopReturnsWhenTheArtDownloadFails()
+        {
+            string image = Path.Combine(catalog, "Artist A - Album X.jpg");
+            File.WriteAllBytes(image, new byte[] { 0xFF, 0xD8 });
+            Settings.Default.AmazonAccessKeyId = Key;
+            EventHandler<AuditLogEventArgs> imageGone = (sender, e) =>
+            {
+                if (e.Line.EndsWith(Resources.AmazonWebService_DownloadingAlbumArt))
+                {
+                    File.Delete(image);
+                }
+            };
+            AuditLog.NewAuditMessage += imageGone;
+            try
+            {
+                AmazonWebService.Start();
+                WaitUntil(() => lines.Any(l => l.EndsWith(Resources.AmazonWebService_DownloadingAlbumArt)));
+
+                Assert.True(Task.Run(() => AmazonWebService.Stop()).Wait(TimeSpan.FromSeconds(30)), "Stop did not return after the download failed.");
+            }
+            finally
+            {
+                AuditLog.NewAuditMessage -= imageGone;
             }
         }
 

@@ -82,39 +82,44 @@ namespace Server.Process.Amazon
 
         private static void OnTimerTick(object sender, System.Timers.ElapsedEventArgs e)
         {
-            using (var dataContext = new MusicDBDataContext())
+            try
             {
-                var album = dataContext.Albums.FirstOrDefault(a => a.ArtRequested == false);
-
-                if (album == null)
+                using (var dataContext = new MusicDBDataContext())
                 {
-                    log.Debug("OnTimerTick - No new albums");
-                    WaitEvent.Set();
-                    return;
+                    var album = dataContext.Albums.FirstOrDefault(a => a.ArtRequested == false);
+
+                    if (album == null)
+                    {
+                        log.Debug("OnTimerTick - No new albums");
+                        WaitEvent.Set();
+                        return;
+                    }
+
+                    var artists = album.Tracks.Select(track => track.Artist.Name).Distinct();
+
+                    var result = SearchForAlbumArt(artists, album.Name);
+
+                    if (result.Status == AmazonQueryStatus.OK)
+                    {
+                        var imageData = Communicate.DownloadAlbumArt(result.AlbumArt);
+
+                        log.DebugFormat("OnTimerTick - Saving art on album: '{0}'", album.Name);
+                        album.Art = imageData;
+                    }
+
+                    album.ArtRequested = true;
+                    dataContext.SubmitChanges();
+
+                    AlbumArtTimer.Enabled = (!isStopping) &&
+                                            ((result.Status == AmazonQueryStatus.OK) || (result.Status == AmazonQueryStatus.NoMatch));
                 }
-
-                var artists = album.Tracks.Select(track => track.Artist.Name).Distinct();
-
-                var result = SearchForAlbumArt(artists, album.Name);
-
-                if (result.Status == AmazonQueryStatus.OK)
-                {
-                    var imageData = Communicate.DownloadAlbumArt(result.AlbumArt);
-
-                    log.DebugFormat("OnTimerTick - Saving art on album: '{0}'", album.Name);
-                    album.Art = imageData;
-                }
-
-                album.ArtRequested = true;
-                dataContext.SubmitChanges();
-
-                AlbumArtTimer.Enabled = (!isStopping) &&
-                                        ((result.Status == AmazonQueryStatus.OK) || (result.Status == AmazonQueryStatus.NoMatch));
             }
-
-            if (!AlbumArtTimer.Enabled)
+            finally
             {
-                WaitEvent.Set();
+                if (!AlbumArtTimer.Enabled)
+                {
+                    WaitEvent.Set();
+                }
             }
         }
 
