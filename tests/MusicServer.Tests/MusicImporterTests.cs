@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Server.Database;
+using Server.Process;
 using Server.Properties;
 using Xunit;
 
@@ -84,6 +88,25 @@ namespace Server.Tests
                 Assert.Equal("Kept Artist", db.Artists.Single().Name);
                 Assert.Equal("Kept Artist", db.AlbumArtists.Single().Artist.Name);
             }
+        }
+
+        [Fact]
+        public void ScanOfAMissingFolderCompletesWithTheErrorAndAnotherScanCanStart()
+        {
+            var importer = new MusicImporter();
+            var errors = new List<Exception>();
+            using (var completed = new AutoResetEvent(false))
+            {
+                importer.Completed += (sender, e) => { errors.Add(e.Error); completed.Set(); };
+
+                importer.UpdateFromFoldersAsync(new ObservableCollection<string> { Path.Combine(Library.NewFolder(), "removed") });
+                Assert.True(completed.WaitOne(TimeSpan.FromMinutes(1)), "The failed scan did not complete.");
+                importer.UpdateFromFoldersAsync(new ObservableCollection<string> { Library.NewFolder() });
+                Assert.True(completed.WaitOne(TimeSpan.FromMinutes(1)), "The second scan did not complete.");
+            }
+
+            Assert.IsType<DirectoryNotFoundException>(errors[0]);
+            Assert.Null(errors[1]);
         }
 
         [Fact]

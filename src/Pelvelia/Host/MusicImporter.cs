@@ -31,16 +31,25 @@ namespace Server.Process
 
         private void UpdateFromFolders(object state)
         {
-            // Scan folders for media files
-            HashSet<string> mediaFiles = ScanFoldersForMediaFiles((ObservableCollection<string>)state);
-            // Clear files from database that we didn't find
-            CleanDatabase(mediaFiles);
-            // Add or update files in database
-            InvestigateMediaFiles(mediaFiles);
+            Exception error = null;
+            try
+            {
+                // Scan folders for media files
+                HashSet<string> mediaFiles = ScanFoldersForMediaFiles((ObservableCollection<string>)state);
+                // Clear files from database that we didn't find
+                CleanDatabase(mediaFiles);
+                // Add or update files in database
+                InvestigateMediaFiles(mediaFiles);
+            }
+            catch (Exception e)
+            {
+                log.Error("UpdateFromFolders - Exception thrown when updating from folders", e);
+                error = e;
+            }
 
             lock (syncRoot)
             {
-                OnCompleted(new AsyncCompletedEventArgs(null, false, null));
+                OnCompleted(new AsyncCompletedEventArgs(error, false, null));
                 isBusy = false;
             }
         }
@@ -116,7 +125,7 @@ namespace Server.Process
                     }
                 }
             }
-            catch (TagLib.CorruptFileException e)
+            catch (Exception e) when (e is TagLib.CorruptFileException || e is TagLib.UnsupportedFormatException)
             {
                 log.Error("InvestigateMediaFile - Exception thrown when investigating '" + mediaFileName + "'", e);
             }
