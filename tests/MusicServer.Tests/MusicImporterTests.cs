@@ -91,6 +91,26 @@ namespace Server.Tests
         }
 
         [Fact]
+        public void RescanUnlinksAnArtistFromAnAlbumThatNoLongerHasTheirTracks()
+        {
+            string folder = Library.NewFolder();
+            string gone = Library.WriteMp3(folder, "gone.mp3", "Artist A", "Shared Album", "Gone", 1);
+            Library.WriteMp3(folder, "kept.mp3", "Artist B", "Shared Album", "Kept", 2);
+            Library.WriteMp3(folder, "other.mp3", "Artist A", "Other Album", "Other", 1);
+            Library.Import(folder);
+
+            File.Delete(gone);
+            Library.Import(folder);
+
+            using (var db = new MusicDBDataContext())
+            {
+                Assert.Equal(new[] { "Artist A", "Artist B" }, db.Artists.Select(a => a.Name).OrderBy(n => n).ToArray());
+                Assert.Equal(new[] { "Artist B" }, db.Albums.Single(a => a.Name == "Shared Album").AlbumArtists.Select(aa => aa.Artist.Name).ToArray());
+                Assert.Equal(new[] { "Other Album" }, db.Artists.Single(a => a.Name == "Artist A").AlbumArtists.Select(aa => aa.Album.Name).ToArray());
+            }
+        }
+
+        [Fact]
         public void ScanOfAMissingFolderCompletesWithTheErrorAndAnotherScanCanStart()
         {
             var importer = new MusicImporter();

@@ -362,7 +362,7 @@ namespace Server.Database
                 db.Albums.DeleteOnSubmit(track.Album);
             }
 
-            if (albumDeleted || artistDeleted)
+            if (albumDeleted || artistDeleted || !track.Album.Tracks.Any(t => t != track && t.ArtistId == track.ArtistId))
             {
                 var albumArtist = db.AlbumArtists.SingleOrDefault(a => a.Album == track.Album && a.Artist == track.Artist);
                 if (albumArtist != null)
