@@ -3,7 +3,7 @@ namespace Server.Process.Amazon {
 
     internal class AmazonTimer : Timer {
         internal AmazonTimer() {
-            Interval = 1500F;
+            Interval = 1500;
             AutoReset = false;
             Enabled = false;
         }
